@@ -183,10 +183,10 @@ public class HUDManager : MonoBehaviour {
 	/// </summary>
 	public void HostStartEndRound() {
 		if(gameController.GetRoundStarted() == false) {
-			gameController.CallRpcStartRound();
+			gameController.RpcStartRound();
 		}
 		else if(gameController.GetRoundStarted() && !gameController.GetRoundEnded()) {
-			gameController.CallRpcEndRound();
+			gameController.RpcEndRound();
 		}
 		else if(gameController.GetRoundEnded()) {
 			NetworkManager.singleton.ServerChangeScene(NetworkManager.singleton.onlineScene);

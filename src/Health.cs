@@ -59,8 +59,8 @@ public class Health : NetworkBehaviour {
 				respawning = false;
 				RpcSetVisible(true);
 				GetComponent<Movement>().SetRespawning(false);
-				GetComponent<Movement>().CallRpcChangeCameraTarget(GetComponent<NetworkIdentity>().netId);
-				GetComponent<Shooting>().CallCmdPickUpPistol(GetComponent<Shooting>().currentWeapon.gameObject);
+				GetComponent<Movement>().RpcChangeCameraTarget(GetComponent<NetworkIdentity>().netId);
+				GetComponent<Shooting>().CmdPickUpPistol(GetComponent<Shooting>().currentWeapon.gameObject);
 			}
 		}
 
@@ -82,12 +82,12 @@ public class Health : NetworkBehaviour {
 				positionSet = false;
 				RpcSetVisible(false);
 				GetComponent<Movement>().SetRespawning(true);
-				GetComponent<Movement>().CallRpcChangeCameraTarget(owner);
+				GetComponent<Movement>().RpcChangeCameraTarget(owner);
 
 				// A kill point goes to the owner only when the owner is someone else; dying by
 				// one's own damage still adds a death.
 				if(owner != GetComponent<NetworkIdentity>().netId) {
-					GameObject.FindGameObjectWithTag("GameController").GetComponent<GameController>().CallRpcIncrementScore(owner);
+					GameObject.FindGameObjectWithTag("GameController").GetComponent<GameController>().RpcIncrementScore(owner);
 				}
 
 				GameObject.FindGameObjectWithTag("GameController").GetComponent<GameController>().RpcIncrementDeaths(GetComponent<NetworkIdentity>().netId);

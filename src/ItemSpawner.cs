@@ -61,7 +61,7 @@ public class ItemSpawner : NetworkBehaviour {
 		if(hasItem && c.tag == "Player") {
 
 			//Give Item
-			c.GetComponent<Shooting>().CallCmdPickUpWeapon(itemSlot.GetChild(0).gameObject, c.GetComponent<Shooting>().GetCurWpn());
+			c.GetComponent<Shooting>().CmdPickUpWeapon(itemSlot.GetChild(0).gameObject, c.GetComponent<Shooting>().GetCurWpn());
 			// hasItem is cleared locally right away so a second trigger contact in the meantime
 			// doesn't hand out the item twice; the command then destroys the item on the server.
 			hasItem = false;
