@@ -216,7 +216,9 @@ public static class Scenes
 		Add<NetworkIdentity>(explosion);
 		Add<AudioSource>(explosion);
 		Add<Light>(explosion).intensity = 8;
-		Add<Explosion>(explosion).explosionSFX = Clips("Boom");
+		Explosion blast = Add<Explosion>(explosion);
+		blast.explosionSFX = Clips("Boom");
+		blast.range = 5;
 		Prefab(explosion);
 
 		GameObject fire = Make("Fire");
@@ -233,7 +235,7 @@ public static class Scenes
 		GameObject pistol = Weapon("Pistol", 1, 0.1f, Bullet("Bullet", 20, hitGeneric, hitBlood, b => { }), 20, 1, 1);
 		GameObject rpg = Weapon("RPG", 3, 1, Bullet("Missile", 15, explosion, null, b => b.isMissile = true), 50);
 		GameObject flamer = Weapon("Flamer", 60, 0.1f, Bullet("Flame", 10, fire, null, b => b.isFlamer = true), 5, 3, 15);
-		GameObject grenade = Weapon("Grenade", 3, 1, Bullet("Grenade", 6, explosion, null, b => b.isGrenade = true, 2), 0);
+		GameObject grenade = Weapon("Grenade", 3, 1, Bullet("GrenadeBullet", 6, explosion, null, b => b.isGrenade = true, 2), 0);
 
 		itemSpawner = Make("ItemSpawner");
 		Add<NetworkIdentity>(itemSpawner);
