@@ -48,7 +48,7 @@ public class MatchTests
 		Play.Run("wait 1");
 		Assert.NotSame(ended, Play.Controller);
 		Assert.False(Play.Controller.GetRoundStarted());
-		Assert.Equal(1, GameObject.FindGameObjectsWithTag("Player").Length);
+		Assert.Single(GameObject.FindGameObjectsWithTag("Player"));
 	}
 
 	[Fact]

@@ -22,7 +22,6 @@ namespace UnityEngine
 
 		static bool Gone(Object o) { return (object)o == null || o.destroyed || (o is Component c && c.owner.destroyed); }
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
-		public static implicit operator bool(Object o) { return o != null; }
 
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
@@ -183,8 +182,6 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
-
-		public void SendMessage(string message) { Engine.Send(owner, message); }
 	}
 
 	public class Behaviour : Component

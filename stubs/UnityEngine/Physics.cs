@@ -61,7 +61,6 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Collider collider;
-		public Vector3 point;
 		public float distance;
 	}
 
@@ -148,7 +147,7 @@ namespace UnityEngine
 				float distance = along - (float)Math.Sqrt(c.radius * c.radius - missSquared);
 				if (distance <= maxDistance && distance < hitInfo.distance)
 				{
-					hitInfo = new RaycastHit { collider = c, point = origin + dir * distance, distance = distance };
+					hitInfo = new RaycastHit { collider = c, distance = distance };
 				}
 			}
 			if (hitInfo.collider == null) hitInfo = default(RaycastHit);
