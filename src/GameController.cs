@@ -137,6 +137,7 @@ public class GameController : NetworkBehaviour
 			// starts.
 			if (NetworkManager.singleton.numPlayers >= autoStartPlayersNum)
 			{
+				enoughPlayers = true;
 				timeBeforeAutoStart -= Time.deltaTime;
 				if (timeBeforeAutoStart <= 0)
 				{

@@ -74,7 +74,9 @@ public class MatchTests
 		Assert.Equal("Waiting for more players", Play.Shown("Status"));
 		Assert.False(Play.Controller.GetRoundStarted());
 
-		Play.Run("remote join", "wait 1.1");
+		Play.Run("remote join", "wait 0.5");
+		Assert.Equal("The round will start in 1 seconds", Play.Shown("Status"));
+		Play.Run("wait 0.6");
 		Assert.True(Play.Controller.GetRoundStarted());
 
 		Play.Remote.TakeDamage(100, Play.Local.GetComponent<NetworkIdentity>().netId);
