@@ -34,6 +34,7 @@ namespace UnityEngine.Networking
 
 	public class NetworkBehaviour : MonoBehaviour
 	{
+		static readonly Dictionary<Type, (FieldInfo field, string hook)[]> hooks = new Dictionary<Type, (FieldInfo, string)[]>();
 		readonly Dictionary<FieldInfo, object> seen = new Dictionary<FieldInfo, object>();
 
 		public bool isServer { get { return NetworkServer.active; } }
@@ -43,10 +44,13 @@ namespace UnityEngine.Networking
 		/// <summary>Calls the hook of each SyncVar whose value differs from the one last seen.</summary>
 		internal void CheckSyncVars()
 		{
-			foreach (FieldInfo field in GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+			if (!hooks.TryGetValue(GetType(), out var fields))
 			{
-				string hook = field.GetCustomAttribute<SyncVarAttribute>()?.hook;
-				if (hook == null) continue;
+				hooks[GetType()] = fields = GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+					.Select(f => (f, f.GetCustomAttribute<SyncVarAttribute>()?.hook)).Where(f => f.hook != null).ToArray();
+			}
+			foreach (var (field, hook) in fields)
+			{
 				object value = field.GetValue(this);
 				bool known = seen.TryGetValue(field, out object last);
 				seen[field] = value;

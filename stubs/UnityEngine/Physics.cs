@@ -97,6 +97,7 @@ namespace UnityEngine
 				body.transform.rotation = Quaternion.Euler(turn) * body.transform.rotation;
 			}
 			List<SphereCollider> colliders = Colliders();
+			bool[] hasBody = colliders.Select(c => c.GetComponent<Rigidbody>() != null).ToArray();
 			var now = new HashSet<(SphereCollider, SphereCollider)>();
 			for (int i = 0; i < colliders.Count; i++)
 			{
@@ -104,7 +105,7 @@ namespace UnityEngine
 				{
 					SphereCollider a = colliders[i], b = colliders[j];
 					if (a.gameObject == b.gameObject || ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer))
-						|| (a.GetComponent<Rigidbody>() == null && b.GetComponent<Rigidbody>() == null)
+						|| !(hasBody[i] || hasBody[j])
 						|| Vector3.Distance(a.transform.position, b.transform.position) > a.radius + b.radius)
 					{
 						continue;
