@@ -116,7 +116,6 @@ namespace UnityEngine
 		public int layer;
 		public bool activeSelf { get; private set; } = true;
 		public Transform transform { get { return (Transform)components[0]; } }
-		public GameObject gameObject { get { return this; } }
 
 		public GameObject(string name = "New Game Object")
 		{
