@@ -33,7 +33,7 @@ public class Bullet : NetworkBehaviour
         // Grenades ignore the instant-destroy flag, so they still fly and wait out their fuse.
         if (destroyInstantly && !isGrenade)
         {
-            DestroyBullet(new Vector3(direction.x, direction.y + 180, direction.z), 0);
+            DestroyBullet(-direction, 0);
         }
         else
         {

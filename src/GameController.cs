@@ -137,7 +137,6 @@ public class GameController : NetworkBehaviour
 			// starts.
 			if (NetworkManager.singleton.numPlayers >= autoStartPlayersNum)
 			{
-				enoughPlayers = true;
 				timeBeforeAutoStart -= Time.deltaTime;
 				if (timeBeforeAutoStart <= 0)
 				{
@@ -152,6 +151,10 @@ public class GameController : NetworkBehaviour
 		if (autoStartPlayers && NetworkManager.singleton.numPlayers < autoStartPlayersNum)
 		{
 			enoughPlayers = false;
+		}
+		else
+		{
+			enoughPlayers = true;
 		}
 
 		//In round checks
@@ -181,6 +184,7 @@ public class GameController : NetworkBehaviour
 				// Reloading the current network scene on all clients starts a fresh round, and
 				// Start runs again on the new GameController.
 				net.ServerChangeScene(NetworkManager.networkSceneName);
+				autoEndRound = false;
 			}
 		}
 	}
@@ -300,6 +304,7 @@ public class GameController : NetworkBehaviour
 		}
 	}
 
+	[ClientRpc]
 	public void RpcIncrementDeaths(NetworkInstanceId id)
 	{
 		//Find the player ID and increment

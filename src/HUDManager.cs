@@ -52,7 +52,7 @@ public class HUDManager : MonoBehaviour {
 
 		serverIP.text = "Server: " + NetworkManager.singleton.networkAddress + ":" + NetworkManager.singleton.networkPort;
 
-		gameController = GameObject.FindGameObjectWithTag("GameController").GetComponent<GameController>();
+		gameController = GameObject.FindGameObjectWithTag("GameController")?.GetComponent<GameController>();
 	}
 	
 	// Update is called once per frame
@@ -60,7 +60,7 @@ public class HUDManager : MonoBehaviour {
 		// The controller may not exist yet when Start runs, so the lookup is retried every frame
 		// and nothing else runs until it is found.
 		if(gameController == null) {
-			gameController = GameObject.FindGameObjectWithTag("GameController").GetComponent<GameController>();
+			gameController = GameObject.FindGameObjectWithTag("GameController")?.GetComponent<GameController>();
 			return;
 		}
 

@@ -180,12 +180,14 @@ public class MainMenu : MonoBehaviour {
 
 	/// <summary>
 	/// Prefs are saved first because the port is read back from PlayerPrefs rather than from the
-	/// field. With no saved port, GetInt returns 0.
+	/// field. With no saved port, the network manager keeps its own.
 	/// </summary>
 	public void StartGame() {
 		SaveAllUserPrefs ();
 		int port = PlayerPrefs.GetInt ("hostPort");
-		netManager.networkPort = port;
+		if (port != 0) {
+			netManager.networkPort = port;
+		}
 		netManager.StartHost ();
 	}
 

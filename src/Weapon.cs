@@ -30,11 +30,11 @@ public class Weapon : NetworkBehaviour {
             transform.parent = GameObject.Find("ItemSpawn_" + parentId.Value).transform;
 
         } else {
-            Transform newParent = GameObject.Find("Hand_" + parentId.Value).transform;
+            GameObject newParent = GameObject.Find("Hand_" + parentId.Value);
             if (newParent != null) {
-                transform.parent = newParent;
+                transform.parent = newParent.transform;
+                GetComponentInParent<Shooting>().currentWeapon = this;
             }
-            GetComponentInParent<Shooting>().currentWeapon = this;
         }
         
         transform.localPosition = Vector3.zero;
