@@ -60,7 +60,7 @@ public class Bullet : NetworkBehaviour
             // path needs an active server.
             if (grenadeTimer <= 0)
             {
-                GameObject temp = (GameObject)Instantiate(bulletHitGeneric, transform.position, Quaternion.identity);
+                GameObject temp = Instantiate(bulletHitGeneric, transform.position, Quaternion.identity);
                 temp.GetComponent<Explosion>().SetOwner(owner);
                 NetworkServer.Spawn(temp);
                 Destroy(gameObject);
@@ -115,25 +115,25 @@ public class Bullet : NetworkBehaviour
         {
             if (hitType == 1)
             {
-                temp = (GameObject)Instantiate(bulletHitBlood, transform.position, Quaternion.LookRotation(normal));
+                temp = Instantiate(bulletHitBlood, transform.position, Quaternion.LookRotation(normal));
                 temp.transform.GetChild(1).GetComponent<Projector>().orthographicSize = Random.Range(1.0f, 3.0f);
-                temp.transform.GetChild(1).Rotate(0, 0, (float)Random.Range(0, 360));
+                temp.transform.GetChild(1).Rotate(0, 0, Random.Range(0, 360));
             }
             else
             {
-                temp = (GameObject)Instantiate(bulletHitGeneric, transform.position, Quaternion.LookRotation(normal));
+                temp = Instantiate(bulletHitGeneric, transform.position, Quaternion.LookRotation(normal));
             }
         }
         else if (isMissile)
         {
             // Missile explosions are placed one unit back along the flight direction, on the side
             // the missile came from.
-            temp = (GameObject)Instantiate(bulletHitGeneric, transform.position - transform.forward, Quaternion.LookRotation(normal));
+            temp = Instantiate(bulletHitGeneric, transform.position - transform.forward, Quaternion.LookRotation(normal));
             temp.GetComponent<Explosion>().SetOwner(owner);
         }
         else if(isFlamer && isServerBullet)
         {
-            temp = ((GameObject)Instantiate(bulletHitGeneric, transform.position, Quaternion.identity));
+            temp = Instantiate(bulletHitGeneric, transform.position, Quaternion.identity);
             temp.GetComponent<Fire>().SetOwner(owner);
             NetworkServer.Spawn(temp);
         }

@@ -61,7 +61,7 @@ public class GameController : NetworkBehaviour
 		GameObject[] itemSpawnPoints = GameObject.FindGameObjectsWithTag("ItemSpawn");
 		foreach (GameObject itemSpawn in itemSpawnPoints)
 		{
-			GameObject spawnedItemHolder = (GameObject) Instantiate(itemSpawner);
+			GameObject spawnedItemHolder = Instantiate(itemSpawner);
 			spawnedItemHolder.transform.position = itemSpawn.transform.position;
 			NetworkServer.Spawn(spawnedItemHolder);
 		}

@@ -88,8 +88,8 @@ public class HUDManager : MonoBehaviour {
 				string prepend = ":";
 				// Splits the remaining seconds into m:ss. Example: 125.7 gives minutes 2 and
 				// seconds 5, shown as "2:05".
-				int minutes = (int)(Mathf.Floor(roundTime / 60.0f));
-				int seconds = (int)(Mathf.Floor(roundTime - 60 * minutes));
+				int minutes = (int)Mathf.Floor(roundTime / 60.0f);
+				int seconds = (int)Mathf.Floor(roundTime - 60 * minutes);
 				// Without the extra zero, five seconds would print as "2:5".
 				if (seconds < 10) {
 					prepend =":0";

@@ -136,7 +136,7 @@ public class Health : NetworkBehaviour {
 			}
 
 			if(deathFX == null) return;
-			GameObject FX = (GameObject)Instantiate(deathFX, transform.position, Quaternion.identity);
+			GameObject FX = Instantiate(deathFX, transform.position, Quaternion.identity);
 			// The death effect is cleaned up after 10 seconds.
 			Destroy(FX, 10);
 		}

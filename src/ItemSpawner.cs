@@ -42,7 +42,7 @@ public class ItemSpawner : NetworkBehaviour {
 			if(curSpawnTimer <= 0) {
 				curSpawnTimer = spawnTimer;
 				hasItem = true;
-				GameObject spawnItem = (GameObject) Instantiate(spawnableItems[Random.Range(0, spawnableItems.Length)]);
+				GameObject spawnItem = Instantiate(spawnableItems[Random.Range(0, spawnableItems.Length)]);
 				spawnItem.transform.parent = itemSlot;
 				spawnItem.transform.localPosition = Vector3.zero;
 				// The weapon records this spawner's netId and that it came from a spawner before

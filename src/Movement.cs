@@ -51,7 +51,7 @@ public class Movement : NetworkBehaviour {
 
 		// Name tags exist only for remote players, so no one sees their own tag.
 		if (!isLocalPlayer) {
-			nameTag = Instantiate (nameTagPrefab) as GameObject;
+			nameTag = Instantiate (nameTagPrefab);
 		} 
 		else {
 			curSpeed = speed;
@@ -75,7 +75,7 @@ public class Movement : NetworkBehaviour {
 		if (!isLocalPlayer) {
 			// Recreates the tag if it has been destroyed.
 			if (nameTag == null) {
-				nameTag = Instantiate (nameTagPrefab) as GameObject;
+				nameTag = Instantiate (nameTagPrefab);
 			}
 			else {
 				nameTag.transform.GetChild(0).GetComponent<TextMesh>().text = playerName;
