@@ -60,9 +60,9 @@ public class Bullet : NetworkBehaviour
             // path needs an active server.
             if (grenadeTimer <= 0)
             {
-                GameObject temp = Instantiate(bulletHitGeneric, transform.position, Quaternion.identity);
-                temp.GetComponent<Explosion>().SetOwner(owner);
-                NetworkServer.Spawn(temp);
+                GameObject explosion = Instantiate(bulletHitGeneric, transform.position, Quaternion.identity);
+                explosion.GetComponent<Explosion>().SetOwner(owner);
+                NetworkServer.Spawn(explosion);
                 Destroy(gameObject);
             }
         }
@@ -110,32 +110,32 @@ public class Bullet : NetworkBehaviour
 
     void DestroyBullet(Vector3 normal, int hitType)
     {
-        GameObject temp = null;
+        GameObject hitEffect = null;
         if (!isMissile && !isFlamer)
         {
             if (hitType == 1)
             {
-                temp = Instantiate(bulletHitBlood, transform.position, Quaternion.LookRotation(normal));
-                temp.transform.GetChild(1).GetComponent<Projector>().orthographicSize = Random.Range(1.0f, 3.0f);
-                temp.transform.GetChild(1).Rotate(0, 0, Random.Range(0, 360));
+                hitEffect = Instantiate(bulletHitBlood, transform.position, Quaternion.LookRotation(normal));
+                hitEffect.transform.GetChild(1).GetComponent<Projector>().orthographicSize = Random.Range(1.0f, 3.0f);
+                hitEffect.transform.GetChild(1).Rotate(0, 0, Random.Range(0, 360));
             }
             else
             {
-                temp = Instantiate(bulletHitGeneric, transform.position, Quaternion.LookRotation(normal));
+                hitEffect = Instantiate(bulletHitGeneric, transform.position, Quaternion.LookRotation(normal));
             }
         }
         else if (isMissile)
         {
             // Missile explosions are placed one unit back along the flight direction, on the side
             // the missile came from.
-            temp = Instantiate(bulletHitGeneric, transform.position - transform.forward, Quaternion.LookRotation(normal));
-            temp.GetComponent<Explosion>().SetOwner(owner);
+            hitEffect = Instantiate(bulletHitGeneric, transform.position - transform.forward, Quaternion.LookRotation(normal));
+            hitEffect.GetComponent<Explosion>().SetOwner(owner);
         }
         else if(isFlamer && isServerBullet)
         {
-            temp = Instantiate(bulletHitGeneric, transform.position, Quaternion.identity);
-            temp.GetComponent<Fire>().SetOwner(owner);
-            NetworkServer.Spawn(temp);
+            hitEffect = Instantiate(bulletHitGeneric, transform.position, Quaternion.identity);
+            hitEffect.GetComponent<Fire>().SetOwner(owner);
+            NetworkServer.Spawn(hitEffect);
         }
         
 
@@ -143,7 +143,7 @@ public class Bullet : NetworkBehaviour
         // destroys itself after 10 s.
         if (!isFlamer)
         {
-            Destroy(temp, 10.0f);
+            Destroy(hitEffect, 10.0f);
         }
         
         Destroy(gameObject);

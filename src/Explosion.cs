@@ -16,23 +16,23 @@ public class Explosion : MonoBehaviour
         GetComponent<AudioSource>().PlayOneShot(explosionSFX[Random.Range(0, explosionSFX.Length)]);
         Destroy(gameObject, 10);
         // This overlap query does not pass ignoreLayers, so every layer within range is checked.
-        Collider[] grenadeColliders = Physics.OverlapSphere(transform.position, range);
-        foreach (Collider nade in grenadeColliders)
+        Collider[] collidersInRange = Physics.OverlapSphere(transform.position, range);
+        foreach (Collider target in collidersInRange)
         {
 
 			bool canHit = false;
 			bool hitCheck = false;
                      
-            Health health = nade.GetComponent<Health>();
+            Health health = target.GetComponent<Health>();
 			if (health != null)
 			{
-				Debug.DrawRay (transform.position + Vector3.up, nade.transform.position - (transform.position + Vector3.up), Color.green, 10);
+				Debug.DrawRay (transform.position + Vector3.up, target.transform.position - (transform.position + Vector3.up), Color.green, 10);
                 RaycastHit hit;
                 // The ray starts one unit above the centre and only counts a hit if the first
                 // collider it meets is this target, so walls block damage.
-                Physics.Raycast(transform.position + Vector3.up, nade.transform.position - (transform.position + Vector3.up),out hit, range);
+                Physics.Raycast(transform.position + Vector3.up, target.transform.position - (transform.position + Vector3.up),out hit, range);
 				hitCheck = true;
-				if(hit.collider == nade)
+				if(hit.collider == target)
 				{
 					canHit = true;
 				}
@@ -40,7 +40,7 @@ public class Explosion : MonoBehaviour
                 if (canHit)
                 {
                     
-                    float dist = Vector3.Distance(transform.position, nade.transform.position);                    
+                    float dist = Vector3.Distance(transform.position, target.transform.position);                    
                     // Linear falloff: at range 10, a target 4 units away takes 60 percent, which
                     // is 90 of 150 damage.
                     float dmgMod = 1-(dist / range);
@@ -55,14 +55,14 @@ public class Explosion : MonoBehaviour
 
 
         }
-            Rigidbody rb = nade.GetComponent<Rigidbody>();
+            Rigidbody rb = target.GetComponent<Rigidbody>();
             if (rb != null)
             {
                 RaycastHit hit2;
-                Physics.Raycast(transform.position + Vector3.up, nade.transform.position - (transform.position + Vector3.up), out hit2, range);
+                Physics.Raycast(transform.position + Vector3.up, target.transform.position - (transform.position + Vector3.up), out hit2, range);
 
-                Debug.DrawRay(transform.position + Vector3.up, nade.transform.position - (transform.position + Vector3.up), Color.yellow, 10);
-                if (hit2.collider == nade)
+                Debug.DrawRay(transform.position + Vector3.up, target.transform.position - (transform.position + Vector3.up), Color.yellow, 10);
+                if (hit2.collider == target)
                 {
                     // canHit is reused from the damage check, so a target that already passed that
                     // check gets pushed here too.
@@ -70,7 +70,7 @@ public class Explosion : MonoBehaviour
                     
                 }
                 
-                Debug.Log("Raycast hit " + hit2.collider + " collider " + nade);
+                Debug.Log("Raycast hit " + hit2.collider + " collider " + target);
                 if (canHit)
                 {
                     rb.AddExplosionForce(1000, transform.position, range);

@@ -202,10 +202,10 @@ public class GameController : NetworkBehaviour
 		//Iterate through each object and add them to the player list
 		foreach(GameObject obj in objects)
 		{
-			Movement temp = obj.GetComponent<Movement>();
+			Movement movement = obj.GetComponent<Movement>();
 			// Every object tagged Player must carry a Movement component, because its netId and
 			// playerName make up the list entry.
-			RpcAddPlayer(temp.netId, temp.playerName);
+			RpcAddPlayer(movement.netId, movement.playerName);
 		}
 	}
 
@@ -311,9 +311,9 @@ public class GameController : NetworkBehaviour
 		
 		for (int i = 0; i < playerDeaths.Count; i++)
 		{
-			KeyValuePair<NetworkInstanceId, int> deathsList = playerDeaths[i];
+			KeyValuePair<NetworkInstanceId, int> death = playerDeaths[i];
 			
-			if (deathsList.Key == id)
+			if (death.Key == id)
 			{
 				int newdeaths = playerDeaths[i].Value + 1;
 

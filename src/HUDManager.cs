@@ -235,23 +235,23 @@ public class HUDManager : MonoBehaviour {
 		// Log base 80 of the slider value, negated and clamped to 0..1, is scaled to 0..-80 dB.
 		// Example: slider 1 gives 0 dB; slider 1/80 or lower gives -80 dB; slider 1/sqrt(80) gives
 		// -40 dB.
-		float tempVol = Mathf.Clamp01(-Mathf.Log(musicVolSlide.value, 80));
+		float normalizedVol = Mathf.Clamp01(-Mathf.Log(musicVolSlide.value, 80));
 		musicVolume = musicVolSlide.value;
 
-		float newVol = -80 * tempVol;
-		mixer.SetFloat("volMusic", newVol);
+		float volume = -80 * normalizedVol;
+		mixer.SetFloat("volMusic", volume);
 	}
 
 	///Updates the sfx/everything slider volume.
 	public void UpdateSFXVolume() {
 		// Uses the same curve as the music slider, but writes one level to both the everything and
 		// explosions mixer groups.
-		float tempVol = Mathf.Clamp01(-Mathf.Log(sfxVolSlide.value, 80));
+		float normalizedVol = Mathf.Clamp01(-Mathf.Log(sfxVolSlide.value, 80));
 		sfxVolume = sfxVolSlide.value;
 
-		float newVol = -80 * tempVol;
-		mixer.SetFloat("volEverything", newVol);
-		mixer.SetFloat("volExplosions", newVol);
+		float volume = -80 * normalizedVol;
+		mixer.SetFloat("volEverything", volume);
+		mixer.SetFloat("volExplosions", volume);
 	}
 
 	///Attempts to save the user's prefs.

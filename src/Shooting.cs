@@ -116,10 +116,10 @@ public class Shooting : NetworkBehaviour {
     void CmdFireBullet(NetworkInstanceId id, Vector3 pos, Quaternion rot, bool destroyInstantly, float damage) {
 
         // randomize bullet direction depending on weapon
-        float rand = Random.Range(-currentWeapon.spread, currentWeapon.spread);
+        float spread = Random.Range(-currentWeapon.spread, currentWeapon.spread);
 
         // damage comes from the weapon the server has this player holding
-        RpcFireBullet(rand, destroyInstantly, currentWeapon.damagePerBullet);
+        RpcFireBullet(spread, destroyInstantly, currentWeapon.damagePerBullet);
     }
 
     [Command]
