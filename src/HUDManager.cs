@@ -218,7 +218,6 @@ public class HUDManager : MonoBehaviour {
 	{
 		SaveUserPrefs();
 
-		NetworkManager NM = GameObject.Find("NetworkManager").GetComponent<NetworkManager>();
 		if(gameController.isServer) {
 			NetworkServer.Shutdown();
 		}

@@ -80,7 +80,7 @@ public class Movement : NetworkBehaviour {
 			else {
 				nameTag.transform.GetChild(0).GetComponent<TextMesh>().text = playerName;
 				nameTag.transform.GetChild(1).GetComponent<TextMesh>().text = playerName;
-				nameTag.transform.eulerAngles = new Vector3(0,0,0);
+				nameTag.transform.eulerAngles = Vector3.zero;
 				// Vector3.back moves the tag one unit along -z from the player.
 				nameTag.transform.position = this.transform.position + Vector3.back;
 			}
@@ -155,8 +155,7 @@ public class Movement : NetworkBehaviour {
 		if (!isLocalPlayer)
 			return;
 		// Only the local player retargets its camera to the object found by network id.
-		Transform target = ClientScene.FindLocalObject (id).transform;
-		this.cameraTarget = target;
+		this.cameraTarget = ClientScene.FindLocalObject (id).transform;
 	}
 
 	public void ShowNametag(bool active) {
