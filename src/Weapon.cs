@@ -53,6 +53,7 @@ public class Weapon : NetworkBehaviour {
             GameObject handObject = GameObject.Find("Hand_" + parentId.Value);
             if (handObject != null) {
                 transform.parent = handObject.transform;
+                GetComponentInParent<Shooting>().currentWeapon = this;
             }
             transform.localPosition = Vector3.zero;
             transform.localRotation = Quaternion.Euler(Vector3.zero);
